@@ -118,7 +118,7 @@ public sealed class CaseGenerator
             {
                 var values = Values(suspect.Person.FullName, place, clock);
                 drafts.Add(new Draft(clue, values,
-                    new Deduction(DeductionKind.ExonerateSuspect, suspect.Id), false));
+                    new Deduction(DeductionKind.EliminateSuspect, suspect.Id), false));
             }
         }
 
@@ -399,7 +399,7 @@ public static class CaseResolution
             // Cites only the first clue in evidence order that clears each innocent; a suspect
             // with none is left out.
             var clue = c.Evidence.FirstOrDefault(e =>
-                e.Deduction.Kind == DeductionKind.ExonerateSuspect && e.Deduction.TargetId == suspect.Id);
+                e.Deduction.Kind == DeductionKind.EliminateSuspect && e.Deduction.TargetId == suspect.Id);
             if (clue != null)
             {
                 lines.AppendLine("  - " + suspect.Person.FullName + " elendi [" + clue.Id + "]: " + clue.ExpertText);

@@ -26,19 +26,19 @@ namespace Sherlock.CaseGen
             List<Deduction> deductions = known.Where(e => !e.IsRedHerring).Select(e => e.Deduction)
                                               .ToList();
 
-            // Suspects have no confirming kind, so only NotKiller cards shrink this list; one
+            // Suspects have no confirming kind, so only EliminateSuspect cards shrink this list; one
             // suspect remains only when every other suspect has been eliminated.
             List<string> suspects = Narrow(
                 c.Suspects.Select(s => s.Id), deductions,
-                eliminate: DeductionKind.NotKiller, confirm: null);
+                eliminate: DeductionKind.EliminateSuspect, confirm: null);
 
             List<string> weapons = Narrow(
                 c.Weapons.Select(w => w.Id), deductions,
-                eliminate: DeductionKind.NotWeapon, confirm: DeductionKind.ConfirmWeapon);
+                eliminate: DeductionKind.EliminateWeapon, confirm: DeductionKind.ConfirmWeapon);
 
             List<string> locations = Narrow(
                 c.Locations.Select(l => l.Id), deductions,
-                eliminate: DeductionKind.NotLocation, confirm: DeductionKind.ConfirmLocation);
+                eliminate: DeductionKind.EliminateLocation, confirm: DeductionKind.ConfirmLocation);
 
             return new SolveResult(suspects, weapons, locations);
         }
@@ -60,7 +60,7 @@ namespace Sherlock.CaseGen
             {
                 List<string> confirmed = deductions.Where(d => d.Kind == confirm)
                                                     .Select(d => d.TargetId).Distinct().ToList();
-                // Example: weapons {bicak, heykel, siyanur} with NotWeapon on heykel and
+                // Example: weapons {bicak, heykel, siyanur} with EliminateWeapon on heykel and
                 // ConfirmWeapon on siyanur leave {siyanur}. Without any confirming card the
                 // elimination result stands; an id that is both confirmed and eliminated leaves
                 // the space empty.

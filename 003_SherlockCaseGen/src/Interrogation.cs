@@ -22,10 +22,10 @@ namespace Sherlock.CaseGen
         public const int InterrogatorQuestions = 5;
 
         /// <summary>
-        /// Only the Interrogator unit gets 5 questions; every other unit gets 3.
+        /// Only the Interrogation unit gets 5 questions; every other unit gets 3.
         /// </summary>
         public static int QuestionsAllowed(InvestigationUnit unit)
-            => unit == InvestigationUnit.Interrogator ? InterrogatorQuestions : BaseQuestions;
+            => unit == InvestigationUnit.Interrogation ? InterrogatorQuestions : BaseQuestions;
 
         /// <summary>
         /// A topic without a listed label falls back to the enum member's name.
@@ -110,8 +110,8 @@ namespace Sherlock.CaseGen
             if (e == null) return null;
 
             // The checks run in this order, so a card that clears this suspect wins over every
-            // later rule; only the suspect that the NotKiller deduction targets gets this reply.
-            if (e.Deduction.Kind == DeductionKind.NotKiller && e.Deduction.TargetId == s.Id)
+            // later rule; only the suspect that the EliminateSuspect deduction targets gets this reply.
+            if (e.Deduction.Kind == DeductionKind.EliminateSuspect && e.Deduction.TargetId == s.Id)
                 return new InterrogationAnswer("İşte! Bu kayıt beni aklıyor. O saatte orada olduğumu kanıtlıyor.", isLie: false);
 
             // A red herring is tied to a suspect only by finding the full name anywhere in either

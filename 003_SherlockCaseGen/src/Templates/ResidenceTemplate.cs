@@ -16,35 +16,35 @@ namespace Sherlock.CaseGen.Templates
     public static class ResidenceTemplate
     {
         /// <summary>
-        /// Scene names the Detective unit; clues built with it include the empty knife slot, the
+        /// Scene names the CrimeScene unit; clues built with it include the empty knife slot, the
         /// missing statue and the luminol location clue.
         /// </summary>
-        private const InvestigationUnit Scene    = InvestigationUnit.Detective;
+        private const InvestigationUnit Scene    = InvestigationUnit.CrimeScene;
         /// <summary>
-        /// Medical names the Pathologist unit; every weapon has exactly one Medical clue, always an
-        /// autopsy reading of kind Testimonial.
+        /// Medical names the MedicalExaminer unit; every weapon has exactly one Medical clue, always an
+        /// autopsy reading of kind Bodily.
         /// </summary>
-        private const InvestigationUnit Medical  = InvestigationUnit.Pathologist;
+        private const InvestigationUnit Medical  = InvestigationUnit.MedicalExaminer;
         /// <summary>
         /// Every weapon has one Lab clue, from toxicology, DNA or trace analysis, and the shoe-dust
         /// location clue uses Lab too.
         /// </summary>
-        private const InvestigationUnit Lab      = InvestigationUnit.Lab;
+        private const InvestigationUnit Lab      = InvestigationUnit.Laboratory;
         /// <summary>
         /// Digital is the reader of three of the four alibi clues, the smart-watch location clue
         /// and the late-message red herring.
         /// </summary>
         private const InvestigationUnit Digital  = InvestigationUnit.Digital;
         /// <summary>
-        /// Field names the StreetPolice unit, used for the witness alibi and the overheard-argument
+        /// Field names the Field unit, used for the witness alibi and the overheard-argument
         /// red herring.
         /// </summary>
-        private const InvestigationUnit Field    = InvestigationUnit.StreetPolice;
+        private const InvestigationUnit Field    = InvestigationUnit.Field;
 
         /// <summary>
         /// One shared instance with public setters, so a change by any caller is seen by every
         /// later use. Two clues carry no reading unit: the missing-belt weapon clue and the
-        /// torn-photo red herring use null with kind Ambient, and their expert text repeats the
+        /// torn-photo red herring use null with kind Observation, and their expert text repeats the
         /// surface text. Not every text uses every key: the phone-record alibi clue has no {time},
         /// and the smart-watch location clue names {loc} only in its expert text. Every red-herring
         /// surface text contains {name}, and ExplainEvidence in Interrogation ties a red herring to
@@ -65,45 +65,45 @@ namespace Sherlock.CaseGen.Templates
                     "Siyanür", "Zehirlenme",
                     new ClueTemplate(EvidenceKind.Chemical, Lab, "Şarap kadehinde acı badem kokusu var.",
                         "Toksikoloji: kadehte siyanür bulundu."),
-                    new ClueTemplate(EvidenceKind.Testimonial, Medical, "Kurbanın cildi tuhaf biçimde pembe.",
+                    new ClueTemplate(EvidenceKind.Bodily, Medical, "Kurbanın cildi tuhaf biçimde pembe.",
                         "Otopsi: bulgular siyanür zehirlenmesiyle uyumlu."),
-                    new ClueTemplate(EvidenceKind.Document, Scene, "Mutfak lavabosunda kurumuş beyaz toz.",
+                    new ClueTemplate(EvidenceKind.Observation, Scene, "Mutfak lavabosunda kurumuş beyaz toz.",
                         "Saha testi: toz siyanür tuzu; zehir burada hazırlanmış.")),
 
                 new WeaponTemplate("bicak",
                     "Mutfak bıçağı", "Kesici alet yarası",
-                    new ClueTemplate(EvidenceKind.Testimonial, Medical, "Göğüste dar ve derin bir yara.",
+                    new ClueTemplate(EvidenceKind.Bodily, Medical, "Göğüste dar ve derin bir yara.",
                         "Otopsi: tek taraflı keskin, 20 cm'lik bir bıçakla uyumlu."),
-                    new ClueTemplate(EvidenceKind.Document, Scene, "Bıçak setinde bir yuva boş.",
+                    new ClueTemplate(EvidenceKind.Observation, Scene, "Bıçak setinde bir yuva boş.",
                         "Boş yuvanın ölçüsü yaradaki bıçakla birebir aynı."),
-                    new ClueTemplate(EvidenceKind.Physical, Lab, "Lavabo giderinde silinmiş kan izi.",
+                    new ClueTemplate(EvidenceKind.Trace, Lab, "Lavabo giderinde silinmiş kan izi.",
                         "Luminol ve DNA: giderdeki kan kurbana ait; bıçak burada yıkanmış.")),
 
                 new WeaponTemplate("heykel",
                     "Bronz heykel", "Künt kafa travması",
-                    new ClueTemplate(EvidenceKind.Testimonial, Medical, "Başın arkasında ezik yara.",
+                    new ClueTemplate(EvidenceKind.Bodily, Medical, "Başın arkasında ezik yara.",
                         "Otopsi: köşeli, ağır bir cisimle tek darbe."),
-                    new ClueTemplate(EvidenceKind.Document, Scene, "Raftaki tozda bir heykelin izi var, heykel yok.",
+                    new ClueTemplate(EvidenceKind.Observation, Scene, "Raftaki tozda bir heykelin izi var, heykel yok.",
                         "İz ölçüsü bronz heykelle aynı; heykel yerinden alınmış."),
-                    new ClueTemplate(EvidenceKind.Physical, Lab, "Çöp şutunda bulunan heykelde kahverengi leke.",
+                    new ClueTemplate(EvidenceKind.Trace, Lab, "Çöp şutunda bulunan heykelde kahverengi leke.",
                         "DNA: heykeldeki kan ve saç kurbana ait.")),
 
                 new WeaponTemplate("kemer",
                     "Deri kemer", "Boğulma (asfiksi)",
-                    new ClueTemplate(EvidenceKind.Testimonial, Medical, "Boyunda yatay bir iz.",
+                    new ClueTemplate(EvidenceKind.Bodily, Medical, "Boyunda yatay bir iz.",
                         "Otopsi: 4 cm genişliğinde bir bantla boğulma."),
-                    new ClueTemplate(EvidenceKind.Document, Lab, "Boyundaki izde deri parçacıkları.",
+                    new ClueTemplate(EvidenceKind.Observation, Lab, "Boyundaki izde deri parçacıkları.",
                         "İz analizi: parçacıklar deri kemerle uyumlu."),
-                    new ClueTemplate(EvidenceKind.Ambient, null, "Gardıroptaki kemerlerden biri eksik.",
+                    new ClueTemplate(EvidenceKind.Observation, null, "Gardıroptaki kemerlerden biri eksik.",
                         "Gardıroptaki kemerlerden biri eksik.")),
 
                 new WeaponTemplate("tabanca",
                     "9 mm tabanca", "Ateşli silah yarası",
-                    new ClueTemplate(EvidenceKind.Testimonial, Medical, "Gövdede küçük, yuvarlak bir giriş deliği.",
+                    new ClueTemplate(EvidenceKind.Bodily, Medical, "Gövdede küçük, yuvarlak bir giriş deliği.",
                         "Otopsi: 9 mm mermi, yakın mesafeden atış."),
                     new ClueTemplate(EvidenceKind.Chemical, Lab, "Kurbanın gömleğinde is lekesi.",
                         "Barut kalıntısı: atış 1 metreden yakın."),
-                    new ClueTemplate(EvidenceKind.Document, Scene, "Koltuğun altında bir boş kovan.",
+                    new ClueTemplate(EvidenceKind.Observation, Scene, "Koltuğun altında bir boş kovan.",
                         "Balistik: kovan 9 mm, tetik iğnesi izi tek silahtan.")),
             },
 
@@ -131,29 +131,29 @@ namespace Sherlock.CaseGen.Templates
                     "Baz istasyonu: {name}'in telefonu ölüm aralığı boyunca {place} çevresinde ve hep hareket hâlinde."),
                 new ClueTemplate(EvidenceKind.Digital, Digital, "{name}'in kart hareketleri geldi.",
                     "Kart kaydı: {name}, {time}'da {place}'ta temassız değil, PIN'li ödeme yapmış."),
-                new ClueTemplate(EvidenceKind.Field, Field, "Bir tanık {name}'i o akşam gördüğünü söylüyor.",
+                new ClueTemplate(EvidenceKind.Testimony, Field, "Bir tanık {name}'i o akşam gördüğünü söylüyor.",
                     "Tanık ifadesi tutarlı ve tanığın {name} ile bağı yok: {name} {time}'da {place}'taydı."),
             },
 
             LocationClues = new[]
             {
-                new ClueTemplate(EvidenceKind.Document, Scene, "{loc} zemininde silinmiş gibi duran bir bölge.",
+                new ClueTemplate(EvidenceKind.Observation, Scene, "{loc} zemininde silinmiş gibi duran bir bölge.",
                     "Luminol: {loc}'de yoğun kan izi. Cinayet burada işlenmiş."),
                 new ClueTemplate(EvidenceKind.Digital, Digital, "Kurbanın akıllı saati incelemeye gönderildi.",
                     "Akıllı saat: son nabız {loc}'deki kablosuz ağa bağlıyken kaydedilmiş."),
-                new ClueTemplate(EvidenceKind.Document, Lab, "Kurbanın ayakkabısında toz ve lif.",
+                new ClueTemplate(EvidenceKind.Observation, Lab, "Kurbanın ayakkabısında toz ve lif.",
                     "İz analizi: toz ve lif yalnızca {loc}'de var; kurban orada ölmüş, sonra taşınmış olabilir."),
             },
 
             RedHerringClues = new[]
             {
-                new ClueTemplate(EvidenceKind.Field, Field, "Komşu, {name}'in kurbanla yüksek sesle tartıştığını duymuş.",
+                new ClueTemplate(EvidenceKind.Testimony, Field, "Komşu, {name}'in kurbanla yüksek sesle tartıştığını duymuş.",
                     "Tartışma doğrulandı ama ölümden saatler önce olmuş; tek başına bir şey kanıtlamaz."),
-                new ClueTemplate(EvidenceKind.Document, Scene, "Kapı kolunda {name}'in parmak izi.",
+                new ClueTemplate(EvidenceKind.Observation, Scene, "Kapı kolunda {name}'in parmak izi.",
                     "Parmak izi {name}'e ait; ancak bu kişi daireye sık gelen biri, izin ne zaman bırakıldığı bilinmiyor."),
                 new ClueTemplate(EvidenceKind.Digital, Digital, "{name}, kurbana gece yarısı mesaj atmış.",
                     "Mesaj bir borç hatırlatması; tehdit içermiyor ve gönderildiğinde kurban zaten ölmüştü."),
-                new ClueTemplate(EvidenceKind.Ambient, null, "Çöp kutusunda {name}'e ait yırtık bir fotoğraf.",
+                new ClueTemplate(EvidenceKind.Observation, null, "Çöp kutusunda {name}'e ait yırtık bir fotoğraf.",
                     "Çöp kutusunda {name}'e ait yırtık bir fotoğraf."),
             },
         };
