@@ -1,0 +1,139 @@
+// Stand-in for Unity's immediate-mode GUI, drawn as text: labels and boxes as their text, buttons,
+// selection-grid items and text fields numbered in draw order. FrameRunner collects each frame's
+// lines and delivers the clicks and the typing.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public sealed class GUIStyle
+    {
+        public GUIStyle() { }
+
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            fontStyle = other.fontStyle;
+            wordWrap = other.wordWrap;
+            richText = other.richText;
+        }
+
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public bool wordWrap { get; set; }
+        public bool richText { get; set; }
+    }
+
+    public sealed class GUISkin
+    {
+        public GUIStyle label { get; } = new();
+        public GUIStyle box { get; } = new();
+    }
+
+    public sealed class GUILayoutOption { }
+
+    public static class GUIUtility
+    {
+        /// <summary>No control ever holds the keyboard here; typing goes straight to a field.</summary>
+        public static int keyboardControl => 0;
+    }
+
+    public static class GUI
+    {
+        public static bool enabled { get; set; } = true;
+        public static GUISkin skin { get; } = new();
+
+        public static void Label(Rect position, string text) => Canvas.Item(text);
+        public static void Box(Rect position, string text) => Canvas.Item(text);
+        public static bool Button(Rect position, string text) => Canvas.Button(text, false);
+    }
+
+    public static class GUILayout
+    {
+        public static GUILayoutOption Width(float width) => new();
+        public static GUILayoutOption Height(float height) => new();
+
+        public static void BeginArea(Rect screenRect, GUIStyle style) => Canvas.Break();
+        public static void EndArea() => Canvas.Flush();
+        public static void BeginHorizontal(params GUILayoutOption[] options) => Canvas.Row++;
+        public static void EndHorizontal()
+        {
+            if (--Canvas.Row == 0) Canvas.Flush();
+        }
+
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
+        public static void Space(float pixels) { }
+        public static void FlexibleSpace() { }
+
+        public static void Label(string text, params GUILayoutOption[] options) => Canvas.Item(text);
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => Canvas.Item(text);
+        public static bool Button(string text, params GUILayoutOption[] options) => Canvas.Button(text, false);
+
+        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] options)
+        {
+            var result = selected;
+            for (var i = 0; i < texts.Length; i++)
+                if (Canvas.Button(texts[i], i == selected)) result = i;
+            return result;
+        }
+
+        public static string TextField(string text, int maxLength, params GUILayoutOption[] options)
+        {
+            var n = ++Canvas.Controls;
+            if (Canvas.Typed.TryGetValue(n, out var typed) && GUI.enabled)
+                text = typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
+            Canvas.Item($"[{n}] ✎ \"{text}\"");
+            return text;
+        }
+    }
+
+    /// <summary>The text that one frame's GUI calls write.</summary>
+    internal static class Canvas
+    {
+        public static readonly StringBuilder Text = new();
+        public static readonly List<string> Line = new();
+        public static readonly Dictionary<int, string> Typed = new();
+        public static int Controls;
+        public static int Row;
+        public static int? Click;
+
+        public static void Begin()
+        {
+            Text.Clear();
+            Line.Clear();
+            Controls = 0;
+            Row = 0;
+        }
+
+        public static void Item(string text)
+        {
+            Line.Add(text);
+            if (Row == 0) Flush();
+        }
+
+        public static bool Button(string text, bool chosen)
+        {
+            var n = ++Controls;
+            Item($"[{n}]{(chosen ? "●" : "")} {text}{(GUI.enabled ? "" : " (kapalı)")}");
+            return GUI.enabled && Click == n;
+        }
+
+        public static void Flush()
+        {
+            if (Line.Count > 0) Text.AppendLine(string.Join("  ", Line.Select(l => l.TrimEnd('\n', '\r').Replace("\n", "\n  "))));
+            Line.Clear();
+        }
+
+        public static void Break()
+        {
+            Flush();
+            if (Text.Length > 0) Text.AppendLine();
+        }
+    }
+}
