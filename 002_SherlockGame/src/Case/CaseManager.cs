@@ -317,6 +317,20 @@ namespace Sherlock.Game.Case
             TargetInspectResult(sender, evidenceId, expert ? evidence.ExpertText : evidence.SurfaceText, expert);
         }
 
+        /// <summary>
+        /// Suçlamayı sunucuda denetler: vaka var, faz suçlama, şüpheli/silah/neden vakanın
+        /// seçeneklerinden. Kabul edileni MatchManager oyuncu başına saklar.
+        /// </summary>
+        [Server]
+        public bool ServerAccuse(int clientId, string suspectId, string weaponId, string motive)
+        {
+            if (_case == null) return false;
+            if (MatchManager.Instance != null && MatchManager.Instance.Phase != MatchPhase.Accusation) return false;
+            if (CaseResolution.IsValid(_case, new Accusation(suspectId, weaponId, motive))) return true;
+            Debug.Log($"[Sunucu] {clientId} numaralı oyuncunun suçlaması geçersiz.");
+            return false;
+        }
+
         [TargetRpc]
         private void TargetInspectResult(NetworkConnection target, string evidenceId, string text, bool isExpert)
         {

@@ -55,12 +55,12 @@ public sealed class EvidenceView : MonoBehaviour
     }
 
     /// <summary>
-    /// Cameras are cubes, weapon fragments capsules, and every other kind a sphere.
+    /// Digital clues are cubes, chemical ones capsules, and every other kind a sphere.
     /// </summary>
     private static PrimitiveType KindShape(EvidenceKind kind) => kind switch
     {
-        EvidenceKind.Camera => PrimitiveType.Cube,
-        EvidenceKind.WeaponFragment => PrimitiveType.Capsule,
+        EvidenceKind.Digital => PrimitiveType.Cube,
+        EvidenceKind.Chemical => PrimitiveType.Capsule,
         _ => PrimitiveType.Sphere
     };
 
@@ -69,12 +69,12 @@ public sealed class EvidenceView : MonoBehaviour
     /// </summary>
     public static Color KindColor(EvidenceKind kind) => kind switch
     {
-        EvidenceKind.BloodSample => new Color(0.8f, 0.15f, 0.15f),
-        EvidenceKind.Fingerprint => new Color(0.85f, 0.55f, 0.45f),
-        EvidenceKind.TextMessage => new Color(0.9f, 0.75f, 0.2f),
-        EvidenceKind.Document => new Color(0.3f, 0.85f, 0.35f),
-        EvidenceKind.Camera => new Color(0.2f, 0.55f, 0.95f),
-        EvidenceKind.WeaponFragment => new Color(0.7f, 0.4f, 0.9f),
+        EvidenceKind.Biological => new Color(0.8f, 0.15f, 0.15f),
+        EvidenceKind.Trace => new Color(0.85f, 0.55f, 0.45f),
+        EvidenceKind.Testimony => new Color(0.9f, 0.75f, 0.2f),
+        EvidenceKind.Observation => new Color(0.3f, 0.85f, 0.35f),
+        EvidenceKind.Digital => new Color(0.2f, 0.55f, 0.95f),
+        EvidenceKind.Chemical => new Color(0.7f, 0.4f, 0.9f),
         _ => Color.white
     };
 

@@ -1,5 +1,5 @@
 // Server: sorgu hakkı birime göre, bağlantı + şüpheli başına sayılır. Cevap
-// yalnız sorana gönderilir. Yalan jetonu yalnız Uzman Dedektif'e işaret
+// yalnız sorana gönderilir. Yalan jetonu yalnız Sorgu birimine işaret
 // olarak geçer — o da yalnız onu sorana.
 
 using System.Collections.Generic;
@@ -140,7 +140,7 @@ namespace Sherlock.Game.Case
 
             // Bütünlük denetimi: çelişki sorusu pinlenmemiş/incelenmemiş
             // kartla yapılamaz.
-            if (topic == InterrogationTopic.Contradiction)
+            if (topic == InterrogationTopic.ExplainEvidence)
             {
                 // A contradiction passes if this sender inspected the card, or if anyone has
                 // pinned it on the board.
@@ -161,14 +161,14 @@ namespace Sherlock.Game.Case
             if (used >= allowed) return;
 
             var answer = Interrogation.Answer(def, suspectId, topic,
-                topic == InterrogationTopic.Contradiction ? evidenceId : null);
+                topic == InterrogationTopic.ExplainEvidence ? evidenceId : null);
             // Returning before the counter is incremented means a question with no answer does not
             // use up the allowance.
             if (answer == null) return;
 
             _asked[key] = used + 1;
-            // Yalan jetonu yalnız Uzman Dedektif'e işaret olarak gider (B1 / GD 3.2).
-            bool lieSignal = answer.IsLie && identity.Unit == InvestigationUnit.UzmanDedektif;
+            // Yalan jetonu yalnız Sorgu birimine işaret olarak gider (B1 / GD 3.2).
+            bool lieSignal = answer.IsLie && identity.Unit == InvestigationUnit.Interrogation;
             // Remaining is computed after this question. For example, with allowed 3 and used 0 it
             // sends 2; the third question sends 0, and a fourth is rejected by the check above.
             TargetAnswer(sender, suspectId, topic, evidenceId, answer.Text,

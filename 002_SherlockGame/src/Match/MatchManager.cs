@@ -210,11 +210,16 @@ namespace Sherlock.Game.Match
         [ServerRpc(RequireOwnership = false)]
         private void CmdAccuse(string suspectId, string weaponId, string motive, NetworkConnection sender = null)
         {
-            // A missing sender maps to -1 and is dropped. The phase is not checked here, and the
-            // accepted count rises only when ServerAccuse returns true.
+            // A missing sender maps to -1 and is dropped. ServerAccuse checks the case, the phase
+            // and the options; a resend replaces the player's accusation but counts once, and the
+            // resolution opens by itself once every connected player has accused.
             var pid = sender?.ClientId ?? -1;
             if (CaseManager.Instance == null || pid < 0) return;
-            if (CaseManager.Instance.ServerAccuse(pid, suspectId, weaponId, motive)) _accusationCount.Value += 1;
+            if (!CaseManager.Instance.ServerAccuse(pid, suspectId, weaponId, motive)) return;
+            if (!_accusations.ContainsKey(pid)) _accusationCount.Value += 1;
+            _accusations[pid] = new Accusation(suspectId, weaponId, motive);
+            if (PlayerIdentity.All.Where(p => p != null && p.ClientId >= 0).All(p => _accusations.ContainsKey(p.ClientId)))
+                ServerResolve();
         }
 
         /// <summary>Oda sahibi sonuçlandırmayı başlatır.</summary>

@@ -1,9 +1,9 @@
 /*
  * Network identity for each player: a synced unit, a has-unit flag and a display name, plus a
  * static registry of live identities. Clients ask for a unit through a server RPC. The server
- * refuses the request outside Setup or when UnitAssignment.CanTake rejects it; otherwise SetUnit
+ * refuses the request outside Lobby or when UnitAssignment.CanTake rejects it; otherwise SetUnit
  * writes both synced values. Selections builds the client-to-unit map used by both the lobby
- * screen and the server check. A player spawned on the server after Setup is handed to
+ * screen and the server check. A player spawned on the server after Lobby is handed to
  * MatchManager.ServerAssignLateJoiner.
  */
 using System.Collections.Generic;
@@ -63,7 +63,7 @@ public sealed class PlayerIdentity : NetworkBehaviour
         // Names are one-based from the client id, e.g. client 0 becomes "Dedektif 1".
         _displayName.Value = $"Dedektif {ClientId + 1}";
 
-        if (MatchManager.Instance != null && MatchManager.Instance.Phase != MatchPhase.Setup)
+        if (MatchManager.Instance != null && MatchManager.Instance.Phase != MatchPhase.Lobby)
         {
             MatchManager.Instance.ServerAssignLateJoiner(this); // geç katılan
         }
@@ -78,7 +78,7 @@ public sealed class PlayerIdentity : NetworkBehaviour
     [ServerRpc]
     private void CmdRequestUnit(InvestigationUnit unit)
     {
-        if (MatchManager.Instance != null && MatchManager.Instance.Phase != MatchPhase.Setup)
+        if (MatchManager.Instance != null && MatchManager.Instance.Phase != MatchPhase.Lobby)
         {
             Debug.Log($"[Sunucu] {DisplayName} birim değiştiremez: vaka başladı.");
             return;
@@ -100,7 +100,7 @@ public sealed class PlayerIdentity : NetworkBehaviour
     public static Dictionary<int, InvestigationUnit?> Selections()
     {
         // Identities without a valid owner are skipped, and when several share a client id only
-        // the first counts. A null value means no choice yet, e.g. {0: Coroner, 1: null}.
+        // the first counts. A null value means no choice yet, e.g. {0: MedicalExaminer, 1: null}.
         return All
             .Where(p => p != null && p.ClientId >= 0)
             .GroupBy(p => p.ClientId)
@@ -125,14 +125,14 @@ public sealed class PlayerIdentity : NetworkBehaviour
     /// </summary>
     public static string UnitName(InvestigationUnit unit) => unit switch
     {
-        InvestigationUnit.SceneInvestigation => "Olay Yeri İnceleme",
-        InvestigationUnit.Coroner => "Adli Tıp",
+        InvestigationUnit.CrimeScene => "Olay Yeri İnceleme",
+        InvestigationUnit.MedicalExaminer => "Adli Tıp",
         InvestigationUnit.Laboratory => "Laboratuvar",
-        InvestigationUnit.DigitalForensics => "Dijital Adli Bilişim",
+        InvestigationUnit.Digital => "Dijital Adli Bilişim",
         InvestigationUnit.Field => "Saha Ekibi",
         InvestigationUnit.Interrogation => "Sorgu",
         InvestigationUnit.Analyst => "Analist",
-        InvestigationUnit.ChiefInspector => "Başkomiser",
+        InvestigationUnit.Lead => "Başkomiser",
         _ => unit.ToString(),
     };
 }

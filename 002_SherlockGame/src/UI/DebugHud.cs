@@ -49,7 +49,7 @@ public sealed class DebugHud : MonoBehaviour
 
         var match = MatchManager.Instance;
         // When no MatchManager exists the overlay still draws, as if the case were in progress.
-        if (match != null && (match.Phase == MatchPhase.Setup || match.Phase == MatchPhase.Resolution))
+        if (match != null && (match.Phase == MatchPhase.Lobby || match.Phase == MatchPhase.Resolution))
         {
             return; // açılış ekranı / sonuç ekranı kendi paneliyle gösteriliyor
         }

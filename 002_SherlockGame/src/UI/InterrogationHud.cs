@@ -42,10 +42,10 @@ public sealed class InterrogationHud : MonoBehaviour
 
     private static readonly InterrogationTopic[] Topics =
     {
-        InterrogationTopic.Whereabouts,
-        InterrogationTopic.Motive,
-        InterrogationTopic.Opportunity,
-        InterrogationTopic.Relationship,
+        InterrogationTopic.Alibi,
+        InterrogationTopic.OtherSuspects,
+        InterrogationTopic.CrimeNight,
+        InterrogationTopic.Relation,
     };
 
     public static bool IsOpen => _instance != null && _instance._suspectId != null;
@@ -151,7 +151,7 @@ public sealed class InterrogationHud : MonoBehaviour
         {
             if (GUILayout.Button(Interrogation.TopicName(topic)))
             {
-                // Topic questions carry no evidence id; only Confrontation passes one.
+                // Topic questions carry no evidence id; only ExplainEvidence passes one.
                 interrogation.Ask(_suspectId, topic, null);
             }
         }
@@ -175,7 +175,7 @@ public sealed class InterrogationHud : MonoBehaviour
             {
                 if (GUILayout.Button(evidenceId, GUILayout.Width(56)))
                 {
-                    interrogation.Ask(_suspectId, InterrogationTopic.Confrontation, evidenceId);
+                    interrogation.Ask(_suspectId, InterrogationTopic.ExplainEvidence, evidenceId);
                 }
             }
 
@@ -190,7 +190,7 @@ public sealed class InterrogationHud : MonoBehaviour
         // at the top.
         foreach (InterrogationLine line in interrogation.Transcript.Where(l => l.SuspectId == _suspectId).Reverse())
         {
-            string label = line.Topic == InterrogationTopic.Confrontation
+            string label = line.Topic == InterrogationTopic.ExplainEvidence
                 ? line.EvidenceId + " kanıtı"
                 : Interrogation.TopicName(line.Topic);
             // The marker is added whenever a line has LieSignal set; this window makes no unit

@@ -1,5 +1,5 @@
 /*
- * Shows the unit-selection panel to the local owning player while the match is in Setup. Each row
+ * Shows the unit-selection panel to the local owning player while the match is in Lobby. Each row
  * lists a unit, the players already holding it or "(bot)", and a select button. The button is
  * enabled only when UnitAssignment.CanTake allows the move and the player does not already hold
  * that unit. Pressing it calls RequestUnit, which the server checks again. Only the room owner
@@ -26,7 +26,7 @@ public sealed class LobbyHud : MonoBehaviour
     private void OnGUI()
     {
         var match = MatchManager.Instance;
-        if (!InstanceFinder.IsClientStarted || match == null || match.Phase != MatchPhase.Setup)
+        if (!InstanceFinder.IsClientStarted || match == null || match.Phase != MatchPhase.Lobby)
         {
             return;
         }
