@@ -27,7 +27,7 @@ namespace UnityEngine
         /// <summary>Button, grid item or field N (as numbered on the screen) is clicked in the next frame.</summary>
         public static void Click(int n) => Canvas.Click = n;
 
-        /// <summary>Text field N returns this text from the next frame on, until the next Clear.</summary>
+        /// <summary>Text field N returns this text in the next frame; the GUI keeps it from then on.</summary>
         public static void Type(int n, string text) => Canvas.Typed[n] = text;
 
         internal static IEnumerable<Component> LiveComponents() =>
@@ -60,6 +60,7 @@ namespace UnityEngine
             }
             Screen = Canvas.Text.ToString();
             Canvas.Click = null;
+            Canvas.Typed.Clear();
             Pressed.Clear();
             MouseDelta = Vector2.zero;
             DestroyMarked();
@@ -121,6 +122,7 @@ namespace UnityEngine
             Doomed.Clear();
             foreach (var go in Objects.ToList()) Kill(go);
             Objects.Clear();
+            Doomed.Clear();
             Held.Clear();
             Pressed.Clear();
             Log.Clear();

@@ -58,14 +58,10 @@ namespace UnityEngine
 
         public static void BeginArea(Rect screenRect, GUIStyle style) => Canvas.Break();
         public static void EndArea() => Canvas.Flush();
-        public static void BeginHorizontal(params GUILayoutOption[] options) => Canvas.Row++;
-        public static void EndHorizontal()
-        {
-            if (--Canvas.Row == 0) Canvas.Flush();
-        }
-
-        public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
+        public static void BeginHorizontal(params GUILayoutOption[] options) => Canvas.Open(true);
+        public static void EndHorizontal() => Canvas.Close();
+        public static void BeginVertical(params GUILayoutOption[] options) => Canvas.Open(false);
+        public static void EndVertical() => Canvas.Close();
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
         public static void Space(float pixels) { }
@@ -99,22 +95,35 @@ namespace UnityEngine
         public static readonly StringBuilder Text = new();
         public static readonly List<string> Line = new();
         public static readonly Dictionary<int, string> Typed = new();
+        /// <summary>Open layout groups, innermost last: true for a row, whose items share a line.</summary>
+        private static readonly Stack<bool> Groups = new();
         public static int Controls;
-        public static int Row;
         public static int? Click;
 
         public static void Begin()
         {
             Text.Clear();
             Line.Clear();
+            Groups.Clear();
             Controls = 0;
-            Row = 0;
+        }
+
+        public static void Open(bool row)
+        {
+            Flush();
+            Groups.Push(row);
+        }
+
+        public static void Close()
+        {
+            Flush();
+            if (Groups.Count > 0) Groups.Pop();
         }
 
         public static void Item(string text)
         {
             Line.Add(text);
-            if (Row == 0) Flush();
+            if (Groups.Count == 0 || !Groups.Peek()) Flush();
         }
 
         public static bool Button(string text, bool chosen)
@@ -133,6 +142,7 @@ namespace UnityEngine
         public static void Break()
         {
             Flush();
+            Groups.Clear();
             if (Text.Length > 0) Text.AppendLine();
         }
     }
