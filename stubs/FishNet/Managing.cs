@@ -94,10 +94,11 @@ namespace FishNet.Managing.Server
         }
 
         /// <summary>A new client connects; the scene's PlayerSpawner gives it its player.</summary>
-        internal NetworkConnection Connect()
+        internal NetworkConnection Connect(bool local)
         {
             var conn = new NetworkConnection(Clients.Count);
             Clients.Add(conn);
+            if (local) InstanceFinder.ClientManager.Connection = conn;
             UnityEngine.Object.FindAnyObjectByType<PlayerSpawner>()?.SpawnFor(conn);
             return conn;
         }
@@ -110,7 +111,7 @@ namespace FishNet.Managing.Client
     {
         public bool Started { get; private set; }
         /// <summary>The local client's connection; an invalid one before the client starts.</summary>
-        public NetworkConnection Connection { get; private set; } = NetworkConnection.Empty;
+        public NetworkConnection Connection { get; internal set; } = NetworkConnection.Empty;
 
         /// <summary>Starts the local client on the host: every spawned object starts on it, then client 0 connects.</summary>
         public void StartConnection()
@@ -123,12 +124,7 @@ namespace FishNet.Managing.Client
         }
 
         /// <summary>Another client joins and gets its player; it becomes the local one when asked.</summary>
-        public NetworkConnection Join(bool makeLocal = false)
-        {
-            var conn = InstanceFinder.ServerManager.Connect();
-            if (makeLocal) Connection = conn;
-            return conn;
-        }
+        public NetworkConnection Join(bool makeLocal = false) => InstanceFinder.ServerManager.Connect(makeLocal);
 
         /// <summary>Makes another joined client the local one, as if its window were in front.</summary>
         public bool SwitchTo(int clientId)
