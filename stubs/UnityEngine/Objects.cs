@@ -41,8 +41,6 @@ namespace UnityEngine
         internal readonly List<Component> Components = new();
         public Transform transform { get; }
 
-        public GameObject() : this("GameObject") { }
-
         public GameObject(string name)
         {
             this.name = name;
