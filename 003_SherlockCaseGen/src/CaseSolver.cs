@@ -121,9 +121,11 @@ namespace Sherlock.CaseGen
         static bool SolvesToTruth(CaseDefinition c, IEnumerable<Evidence> known)
         {
             SolveResult r = Solve(c, known);
-            // The short-circuiting && checks IsUnique before the [0] lookups run.
+            // The short-circuiting && checks IsUnique before the [0] lookups run. Locations need
+            // not narrow to one, but the true location must survive.
             return r.IsUnique && r.RemainingSuspects[0] == c.Truth.KillerId
-                              && r.RemainingWeapons[0] == c.Truth.WeaponId;
+                              && r.RemainingWeapons[0] == c.Truth.WeaponId
+                              && r.RemainingLocations.Contains(c.Truth.LocationId);
         }
     }
 }

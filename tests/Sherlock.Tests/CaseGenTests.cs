@@ -114,6 +114,8 @@ public class CaseGenTests
         Assert.Equal(3, CaseSolver.Solve(c, new[] { herring }).RemainingSuspects.Count);
 
         Assert.True(CaseSolver.IsSolvable(c));
+        var wrongPlace = StandardClues().Take(3).Append(Clue("E04", DeductionKind.ConfirmLocation, "l2")).ToArray();
+        Assert.False(CaseSolver.IsSolvable(SmallCase(wrongPlace)));
         Assert.False(CaseSolver.IsRobust(c, 1));
         Assert.False(CaseSolver.IsRobust(c, 5));
         var doubled = SmallCase(StandardClues().Concat(new[]
