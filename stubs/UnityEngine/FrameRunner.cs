@@ -128,6 +128,7 @@ namespace UnityEngine
             Log.Clear();
             Canvas.Typed.Clear();
             Canvas.Click = null;
+            GUIUtility.keyboardControl = 0;
             MouseDelta = Vector2.zero;
             Screen = string.Empty;
             Cursor.lockState = CursorLockMode.None;

@@ -37,8 +37,18 @@ namespace UnityEngine
 
     public static class GUIUtility
     {
-        /// <summary>No control ever holds the keyboard here; typing goes straight to a field.</summary>
-        public static int keyboardControl => 0;
+        /// <summary>The number of the text field that holds the keyboard, 0 for none; typing into a field gives it the keyboard.</summary>
+        public static int keyboardControl { get; set; }
+    }
+
+    public enum EventType { MouseDown, Repaint }
+
+    public sealed class Event
+    {
+        public static Event current { get; } = new();
+
+        /// <summary>MouseDown in a frame with a click or typing, else Repaint.</summary>
+        public EventType type => Canvas.Click != null || Canvas.Typed.Count > 0 ? EventType.MouseDown : EventType.Repaint;
     }
 
     public static class GUI
@@ -83,7 +93,10 @@ namespace UnityEngine
         {
             var n = ++Canvas.Controls;
             if (Canvas.Typed.TryGetValue(n, out var typed) && GUI.enabled)
+            {
                 text = typed.Length > maxLength ? typed.Substring(0, maxLength) : typed;
+                GUIUtility.keyboardControl = n;
+            }
             Canvas.Item($"[{n}] ✎ \"{text}\"");
             return text;
         }

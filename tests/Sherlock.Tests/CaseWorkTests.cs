@@ -112,6 +112,19 @@ public class BoardTests : GameTestBase
         Assert.Empty(EvidenceBoard.Instance.Eliminated);
         Run("p");
         Assert.DoesNotContain("KANIT PANOSU", Screen);
+
+        // Etikete yazarken P panoyu kapatmaz; faz panoyu kapatınca odak da bırakılır.
+        Run("p");
+        Run($"type {Button("✎")} ip");
+        Run("p");
+        Assert.Contains("KANIT PANOSU", Screen);
+        Match.ServerBeginAccusation();
+        Match.ServerResolve();
+        Match.ServerResetToLobby();
+        Run("wait 0.05");
+        StartCase();
+        Run("p");
+        Assert.Contains("KANIT PANOSU", Screen);
     }
 
     [Fact]

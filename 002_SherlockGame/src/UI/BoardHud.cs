@@ -52,6 +52,8 @@ namespace Sherlock.Game.UI
             var match = MatchManager.Instance;
             if (match == null || !EvidenceBoard.IsOpenPhase(match.Phase) || EvidenceBoard.Instance == null)
             {
+                // The label field is no longer drawn, so its keyboard focus is let go as well.
+                if (_open) GUIUtility.keyboardControl = 0;
                 _open = false;
             }
             else if (Keyboard.current != null && Keyboard.current.pKey.wasPressedThisFrame && !TypingLabel())
@@ -86,6 +88,9 @@ namespace Sherlock.Game.UI
             {
                 return;
             }
+
+            // A click drops the label field's focus; a click into the field takes it back below.
+            if (Event.current.type == EventType.MouseDown) GUIUtility.keyboardControl = 0;
 
             _title ??= new GUIStyle(GUI.skin.label) { fontSize = 16, fontStyle = FontStyle.Bold };
             _wrap ??= new GUIStyle(GUI.skin.label) { wordWrap = true };
