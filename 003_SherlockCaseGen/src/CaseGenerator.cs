@@ -15,9 +15,9 @@ using Sherlock.Shared;
 namespace Sherlock.CaseGen;
 
 /// <summary>
-/// Deterministik vaka üretici. Öneri 5: üretim motoru yalnız bir vaka değil,
-/// şablon + boyut alan bir fonksiyondur; MVP 4-şüpheli'yi bu fonksiyonun bir
-/// örneği olarak verir. Üretici kendi ürettiği vakayı <see cref="CaseSolver"/>
+/// Deterministik vaka üretici. Üretim motoru yalnız bir vaka değil,
+/// şablon + boyut alan bir fonksiyondur; varsayılan 4 şüpheli bu fonksiyonun bir
+/// örneğidir. Üretici kendi ürettiği vakayı <see cref="CaseSolver"/>
 /// ile sınar ve çözülemeyen tohumu reddeder.
 /// </summary>
 public sealed class CaseSize
@@ -28,7 +28,7 @@ public sealed class CaseSize
     /// </summary>
     public static CaseSize Prototype => new CaseSize();
 
-    /// <summary>Mole modu (Öneri 3): daha büyük şüpheli havuzu.</summary>
+    /// <summary>Mole modu: daha büyük şüpheli havuzu.</summary>
     public static CaseSize WithMole(int suspectCount, int sabotageBudget) =>
         new CaseSize
         {
@@ -52,7 +52,7 @@ public sealed class CaseSize
 
 public sealed class CaseGenerator
 {
-    /// <summary>Tek noktadan rastgelelik: yalnız bu metod seed alır (Öneri 6).</summary>
+    /// <summary>Tek noktadan rastgelelik: yalnız bu metod seed alır.</summary>
     public CaseDefinition Generate(ulong seed, CaseTemplate template, CaseSize size)
     {
         if (template == null) throw new ArgumentNullException(nameof(template));

@@ -134,7 +134,7 @@ namespace Sherlock.Game.Case
             // decides the allowance and the lie signal. The distance check that follows allows
             // TalkRange + 1 (4 units), one unit more than the client-side search.
             if (si < 0 || identity == null || !identity.HasUnit) return;
-            // Yakınlık: istemci de bakar ama otoriteye güvenmeyiz (B13).
+            // Yakınlık: istemci de bakar ama otoriteye güvenmeyiz.
             if (Vector3.Distance(Flat(sender.FirstObject.transform.position),
                     Flat(NpcLayout.Position(si))) > NpcLayout.TalkRange + 1f) return;
 
@@ -167,7 +167,7 @@ namespace Sherlock.Game.Case
             if (answer == null) return;
 
             _asked[key] = used + 1;
-            // Yalan jetonu yalnız Sorgu birimine işaret olarak gider (B1 / GD 3.2).
+            // Yalan jetonu yalnız Sorgu birimine işaret olarak gider.
             bool lieSignal = answer.IsLie && identity.Unit == InvestigationUnit.Interrogation;
             // Remaining is computed after this question. For example, with allowed 3 and used 0 it
             // sends 2; the third question sends 0, and a fourth is rejected by the check above.

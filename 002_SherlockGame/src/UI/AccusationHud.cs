@@ -17,7 +17,7 @@ using UnityEngine;
 namespace Sherlock.Game.UI
 {
     /// <summary>
-    /// Suçlama fazı: şüpheli/silah/sebep listeleri gider (Özet III Ma).
+    /// Suçlama fazı: şüpheli/silah/sebep listeleri gider.
     /// Herkes gönderince çözüm fazı otomatik açılır; oda sahibi isterse
     /// beklemeden açar.
     /// </summary>
@@ -65,7 +65,7 @@ namespace Sherlock.Game.UI
             // This flag gates every owner-only button below.
             bool owner = me.ClientId == MatchManager.RoomOwnerId;
 
-            // Faz değişince (yeni vaka) sayaçlar/kilit temizlensin (BMML 27).
+            // Faz değişince (yeni vaka) sayaçlar/kilit temizlensin.
             if (match.Phase != _lastPhase)
             {
                 // Only a switch into Lobby clears the picks and the sent flag, so moving from
@@ -78,7 +78,7 @@ namespace Sherlock.Game.UI
                 _lastPhase = match.Phase;
             }
 
-            // Faz sayacı (BMML 38).
+            // Faz sayacı.
             float left = match.SecondsRemaining;
             // A negative SecondsRemaining hides the timer. Example: left = 125.3 rounds up to 126,
             // which shows as "02:06".
@@ -115,7 +115,7 @@ namespace Sherlock.Game.UI
 
         /// <summary>
         /// Suçlama paneli: serbest metin değil 3 seçilebilir liste; aktif
-        /// vakanın seçenekleri doldurulmuş durumda (Özet III Ma).
+        /// vakanın seçenekleri doldurulmuş durumda.
         /// </summary>
         void DrawAccusation(MatchManager match, CaseManager cases, bool owner)
         {
@@ -154,7 +154,7 @@ namespace Sherlock.Game.UI
             // Re-enables the GUI so the owner's button below is not greyed out.
             GUI.enabled = true;
 
-            // Oyuncu sayısı (BMML 39).
+            // Oyuncu sayısı.
             int playerCount = PlayerIdentity.All.Count(p => p != null && p.ClientId >= 0);
             GUILayout.Label($"{match.AccusationCount}/{playerCount} oyuncu suçlamasını gönderdi. Herkes gönderince çözüm açılır.");
             if (owner && GUILayout.Button("Beklemeden çözümü aç"))

@@ -210,7 +210,7 @@ namespace Sherlock.Game.UI
             }
 
             // Defter: sadece panoya ASILMAMIŞ kanıtlar listelenir — panoya
-            // asılır asılmaz buradan çıkar (BMML 28B).
+            // asılır asılmaz buradan çıkar.
             GUILayout.Label("Defterim (asılmamış)", _title);
             // Notebook entries whose id is already in Pinned are hidden, so a card leaves this
             // list once the board reports it as pinned.
