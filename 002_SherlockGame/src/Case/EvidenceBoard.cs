@@ -73,10 +73,10 @@ public sealed class EvidenceBoard : NetworkBehaviour
     public float SecondsUntil(BotPending job)
     {
         if (TimeManager == null) return 0f;
-        // Both ticks are widened to long before subtracting, so a job already past due gives a
+        // ReadyTick is widened to long before subtracting, so a job already past due gives a
         // negative count instead of wrapping. For example, ReadyTick 120, Tick 100 and TickDelta
         // 0.02 give 0.4 seconds, while a past tick clamps to 0.
-        var remaining = (long)job.ReadyTick - (long)TimeManager.Tick;
+        var remaining = (long)job.ReadyTick - TimeManager.Tick;
         return UnityEngine.Mathf.Max(0f, (float)(remaining * TimeManager.TickDelta));
     }
 

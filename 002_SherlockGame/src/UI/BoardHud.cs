@@ -172,7 +172,7 @@ namespace Sherlock.Game.UI
             GUILayout.Label("Kırmızı ip", _title);
             GUILayout.Label("1: " + Name(names, _linkA) + "\n2: " + Name(names, _linkB), _wrap);
             GUILayout.Label("Etiket (örn. \"mazereti çürütür\")");
-            _label = GUILayout.TextField(_label, 40);
+            _label = GUILayout.TextField(_label, BoardRules.MaxLabelLength);
             GUILayout.BeginHorizontal();
             // Linking is enabled only when both slots are filled.
             GUI.enabled = _linkA != null && _linkB != null;
