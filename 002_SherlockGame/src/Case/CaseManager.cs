@@ -334,10 +334,10 @@ namespace Sherlock.Game.Case
         [TargetRpc]
         private void TargetInspectResult(NetworkConnection target, string evidenceId, string text, bool isExpert)
         {
-            Add(target, evidenceId, text, isExpert);
+            AddToNotebook(target, evidenceId, text, isExpert);
         }
 
-        private void Add(NetworkConnection c, string evidenceId, string text, bool isExpert)
+        private void AddToNotebook(NetworkConnection c, string evidenceId, string text, bool isExpert)
         {
             var result = new InspectResult { EvidenceId = evidenceId, Text = text, IsExpert = isExpert };
             // Inspecting again replaces the earlier entry, for example a surface reading with an

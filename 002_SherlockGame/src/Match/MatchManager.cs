@@ -296,8 +296,8 @@ namespace Sherlock.Game.Match
 
             // The list is ordered by ClientId, so the room owner always lands on the first spawn
             // point.
-            var owner = PlayerIdentity.All.Where(p => p != null && p.ClientId >= 0).OrderBy(p => p.ClientId).ToList();
-            foreach (var p in owner) p.ClearUnit();
+            var players = PlayerIdentity.All.Where(p => p != null && p.ClientId >= 0).OrderBy(p => p.ClientId).ToList();
+            foreach (var p in players) p.ClearUnit();
 
             // Vakayı temizle.
             if (CaseManager.Instance != null) CaseManager.Instance.ServerResetCase();
@@ -307,9 +307,9 @@ namespace Sherlock.Game.Match
             var spawns = spawner != null ? spawner.Spawns.Where(t => t != null).ToArray() : new Transform[0];
             // Spawn points are reused with a modulo. For example, with 5 players and 3 spawns,
             // players 3 and 4 go to spawns 0 and 1. With no spawns, nobody is moved.
-            for (var i = 0; i < owner.Count && spawns.Length > 0; i++)
+            for (var i = 0; i < players.Count && spawns.Length > 0; i++)
             {
-                var motor = owner[i].GetComponent<Sherlock.Game.Player.PlayerMotor>();
+                var motor = players[i].GetComponent<PlayerMotor>();
                 if (motor != null) motor.Teleport(spawns[i % spawns.Length].position);
             }
 

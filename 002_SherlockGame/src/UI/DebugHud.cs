@@ -95,8 +95,8 @@ public sealed class DebugHud : MonoBehaviour
         // Etkileşim istemi
         if (interactor != null && interactor.CurrentSuspectId != null && caseMgr != null)
         {
-            string n = caseMgr.SuspectOptions.FirstOrDefault(s => s.Id == interactor.CurrentSuspectId).Name;
-            GUI.Box(new Rect(Screen.width / 2f - 130, Screen.height - 90, 260, 30), "[E] " + n + " ile konuş");
+            string suspectName = caseMgr.SuspectOptions.FirstOrDefault(s => s.Id == interactor.CurrentSuspectId).Name;
+            GUI.Box(new Rect(Screen.width / 2f - 130, Screen.height - 90, 260, 30), "[E] " + suspectName + " ile konuş");
         }
         else if (interactor != null && interactor.CurrentTarget != null)
         {

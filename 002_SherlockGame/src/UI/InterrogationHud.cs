@@ -124,7 +124,7 @@ public sealed class InterrogationHud : MonoBehaviour
         _wrap ??= new GUIStyle(GUI.skin.label) { wordWrap = true };
         _rich ??= new GUIStyle(_wrap) { richText = true };
 
-        string sname = caseMgr.SuspectOptions.FirstOrDefault(s => s.Id == _suspectId).Name;
+        string suspectName = caseMgr.SuspectOptions.FirstOrDefault(s => s.Id == _suspectId).Name;
         int remaining = interrogation.RemainingFor(_suspectId);
         // A negative count from the manager is treated as no figure yet, and the unit's allowance
         // is shown in its place.
@@ -139,7 +139,7 @@ public sealed class InterrogationHud : MonoBehaviour
         float height = Mathf.Min(560, Screen.height - 40);
         GUILayout.BeginArea(new Rect((Screen.width - width) / 2f, (Screen.height - height) / 2f, width, height),
             GUI.skin.box);
-        GUILayout.Label("Sorgu: " + sname, _title);
+        GUILayout.Label("Sorgu: " + suspectName, _title);
         GUILayout.Label($"Kalan soru hakkı: {remaining}" +
                         (own.Unit == InvestigationUnit.Interrogation ? "  ·  Sorgu birimi: yalan sinyallerini görürsün" : ""));
 
